@@ -448,7 +448,7 @@ namespace InstrumentAI.Data
                 using var command = new SqliteCommand(@"
                     SELECT e.Id, e.FullName, e.WorkshopId, e.PositionId, e.Phone,
                            w.Name as WorkshopName, p.Name as PositionName,
-                           e.Status, e.EmployeeStatus
+                           e.Status, e.EmployeeStatus, e.HireDate
                     FROM employees e
                     LEFT JOIN workshops w ON e.WorkshopId = w.Id
                     LEFT JOIN positions p ON e.PositionId = p.Id
@@ -467,7 +467,8 @@ namespace InstrumentAI.Data
                         WorkshopName = reader.IsDBNull(5) ? "-" : reader.GetString(5),
                         PositionName = reader.IsDBNull(6) ? "-" : reader.GetString(6),
                         Status = reader.GetString(7),
-                        EmployeeStatus = reader.GetString(8)
+                        EmployeeStatus = reader.GetString(8),
+                        HireDate = reader.IsDBNull(9) ? "" : reader.GetString(9)
                     });
                 }
             }
@@ -2155,12 +2156,13 @@ namespace InstrumentAI.Data
                         ScheduleType = reader.GetString(3),
                         ScheduleValue = reader.GetString(4),
                         IntervalDays = reader.GetInt32(5),
-                        LastPerformed = ParseDateOrNull(reader.IsDBNull(6) ? null : reader.GetString(6)) ?? DateTime.Today,
-                        NextDue = ParseDateOrNull(reader.IsDBNull(7) ? null : reader.GetString(7)) ?? DateTime.Today,
+                        LastPerformed = ParseDateOrNull(reader.IsDBNull(6) ? null : reader.GetString(6)) ?? DateTime.MinValue,
+                        NextDue = ParseDateOrNull(reader.IsDBNull(7) ? null : reader.GetString(7)) ?? DateTime.MinValue,
                         IsCompleted = reader.GetInt32(8) == 0
                     };
-                    // This only fires if the stored text itself parses to DateTime.MinValue,
-                    // because missing values already became today above.
+                    // Missing or unreadable dates load as DateTime.MinValue, the same "never"
+                    // value SaveMaintenanceSchedule writes as NULL; a plan without a next date
+                    // gets one computed from its interval.
                     if (plan.NextDue == DateTime.MinValue)
                         plan.NextDue = plan.CalculateNextDate();
                     plans.Add(plan);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Microsoft.Data.Sqlite;
 
 namespace InstrumentAI.Services
 {
@@ -38,11 +39,19 @@ namespace InstrumentAI.Services
                 }
                 Directory.CreateDirectory(BackupDirectory);
                 // Second-level timestamps keep names unique except for two copies in the same
-                // second; the overwrite flag then replaces the earlier one. Example:
+                // second; the backup then overwrites the earlier one. Example:
                 // company_manual_2024-03-05_14-07-09.db.
                 string name = $"company_{prefix}_{DateTime.Now:yyyy-MM-dd_HH-mm-ss}.db";
                 string dest = Path.Combine(BackupDirectory, name);
-                File.Copy(DbPath, dest, true);
+                // The database runs in WAL mode, so recent changes may still sit in company.db-wal.
+                // SQLite's online backup copies the database as readers see it, WAL included.
+                using (var source = new SqliteConnection($"Data Source={DbPath}"))
+                using (var target = new SqliteConnection($"Data Source={dest};Pooling=False"))
+                {
+                    source.Open();
+                    target.Open();
+                    source.BackupDatabase(target);
+                }
                 Logger.Info("Создана резервная копия: " + dest);
                 // Cleanup runs after each new copy, so the new file already counts toward the
                 // limit of five.

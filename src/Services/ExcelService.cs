@@ -1,669 +1,700 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
 using ClosedXML.Excel;
 using Microsoft.Win32;
-using System.Windows;
-using System.Collections.ObjectModel;
+using InstrumentAI.Data;
 using InstrumentAI.Models;
-using System.Linq;
 
 namespace InstrumentAI.Services
 {
     /// <summary>
-    /// Spreadsheet exchange for staff, instruments and loan history. Every public method opens its
-    /// own file dialog, shows its own message boxes and logs the outcome, so callers only need to
-    /// invoke it. A cancelled dialog makes the method return without doing anything.
+    /// Turns database lists into .xlsx sheets and reads staff and tools back from the first sheet.
+    /// Each method shows its own dialogs and message boxes, so it must run on the UI thread.
     /// </summary>
     public class ExcelService
     {
         /// <summary>
-        /// Each service instance creates its own database service. Everything exported or imported
-        /// goes through this field.
+        /// Every instance creates its own DatabaseService. Each public method reads from and writes
+        /// to the database through this field.
         /// </summary>
         private readonly DatabaseService _dbService = new DatabaseService();
 
-        /// <summary>
-        /// Writes every employee to a single sheet. Row 1 holds the headers and data begins at row
-        /// 2. The column order here differs from the import template, which has no ID column and no
-        /// termination or status columns, so an exported file cannot be re-imported as is.
-        /// </summary>
+        // Экспорт списка сотрудников в Excel
         public void ExportEmployeesToExcel()
         {
-            var saveFileDialog = new SaveFileDialog
+            // UnauthorizedAccessException is caught before the general handler so a blocked write
+            // gets the folder-access help instead of a plain error. The handlers also cover the
+            // database read, so a failed query shows the same generic error.
+            try
             {
-                Filter = "Excel Files|*.xlsx",
-                FileName = $"Сотрудники_{DateTime.Now:yyyyMMdd}.xlsx",
-                Title = "Экспорт сотрудников"
-            };
+                // The list is fully loaded before the sheet is built. Its Count is the number
+                // later reported to the user.
+                var employees = _dbService.GetAllEmployees();
 
-            // ShowDialog returns a nullable bool, so comparing with true treats both cancel
-            // (false) and a closed dialog (null) as "do nothing".
-            if (saveFileDialog.ShowDialog() == true)
-            {
-                // Any failure while reading, building or saving is shown to the user and logged
-                // here, so it never reaches the caller. The status line in the window will
-                // therefore still report success.
-                try
+                // The workbook is disposed when the using block ends, whether or not the user
+                // saves. Cancelling the dialog just discards it.
+                using (var workbook = new XLWorkbook())
                 {
-                    var employees = _dbService.GetAllEmployees();
-                    var workbook = new XLWorkbook();
                     var worksheet = workbook.Worksheets.Add("Сотрудники");
 
                     // Заголовки
-                    worksheet.Cell(1, 1).Value = "ID";
-                    worksheet.Cell(1, 2).Value = "ФИО";
-                    worksheet.Cell(1, 3).Value = "Должность";
-                    worksheet.Cell(1, 4).Value = "Цех";
-                    worksheet.Cell(1, 5).Value = "Прямой начальник";
-                    worksheet.Cell(1, 6).Value = "Непосредственный руководитель";
-                    worksheet.Cell(1, 7).Value = "Дата найма";
-                    worksheet.Cell(1, 8).Value = "Дата увольнения";
-                    worksheet.Cell(1, 9).Value = "Статус";
-
-                    // Применяем стиль к заголовкам
-                    for (int i = 1; i <= 9; i++)
+                    string[] headers = { "ID", "ФИО", "Цех", "Должность", "Телефон", "Дата приёма" };
+                    for (int i = 0; i < headers.Length; i++)
                     {
-                        var cell = worksheet.Cell(1, i);
-                        cell.Style.Font.Bold = true;
-                        cell.Style.Fill.BackgroundColor = XLColor.FromHtml("#F2F2F2");
-                        cell.Style.Border.BottomBorder = XLBorderStyleValues.Thin;
+                        worksheet.Cell(1, i + 1).Value = headers[i];
                     }
+                    // The range width follows headers.Length, so adding a header also widens the
+                    // styled band.
+                    var headerRange = worksheet.Range(1, 1, 1, headers.Length);
+                    headerRange.Style.Font.Bold = true;
+                    headerRange.Style.Fill.BackgroundColor = XLColor.LightBlue;
+                    headerRange.Style.Border.OutsideBorder = XLBorderStyleValues.Thin;
+                    headerRange.Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Center;
 
                     // Данные
                     for (int i = 0; i < employees.Count; i++)
                     {
                         var emp = employees[i];
-                        // The list is zero-based, but row 1 of the sheet is taken by headers. For
-                        // example, employee index 0 goes to row 2 and index 4 goes to row 6.
-                        var row = i + 2;
+                        // Row 1 holds the headers and sheet rows are 1-based, so list item i goes
+                        // to row i + 2. For example, item 0 lands in row 2.
+                        int row = i + 2;
 
                         worksheet.Cell(row, 1).Value = emp.Id;
                         worksheet.Cell(row, 2).Value = emp.FullName;
-                        // Null text fields are written as empty strings, so those cells are set
-                        // rather than left untouched.
-                        worksheet.Cell(row, 3).Value = emp.Position ?? "";
-                        worksheet.Cell(row, 4).Value = emp.Shop ?? "";
-                        worksheet.Cell(row, 5).Value = emp.DirectSupervisor ?? "";
-                        worksheet.Cell(row, 6).Value = emp.ImmediateSupervisor ?? "";
-                        worksheet.Cell(row, 7).Value = emp.HireDate;
-
-                        // Cell 8 is left blank when there is no termination date, instead of being
-                        // written with a placeholder.
-                        if (emp.TerminationDate.HasValue)
-                            worksheet.Cell(row, 8).Value = emp.TerminationDate.Value;
-
-                        worksheet.Cell(row, 9).Value = emp.IsActive ? "Работает" : "Уволен";
-
-                        // Подсветка для уволенных
-                        if (!emp.IsActive)
-                        {
-                            // Former employees get a light red fill across all nine columns. Row 1
-                            // keeps its header style because data rows start at 2.
-                            var rowRange = worksheet.Range(row, 1, row, 9);
-                            rowRange.Style.Fill.BackgroundColor = XLColor.FromHtml("#FFEBEE");
-                        }
+                        worksheet.Cell(row, 3).Value = emp.WorkshopName;
+                        worksheet.Cell(row, 4).Value = emp.PositionName;
+                        // Null phone and hire date become empty text rather than being left off,
+                        // so every data row fills all six columns.
+                        worksheet.Cell(row, 5).Value = emp.Phone ?? "";
+                        worksheet.Cell(row, 6).Value = emp.HireDate ?? "";
                     }
 
-                    // Автонастройка ширины
+                    // This runs after all rows are written, so column widths fit the longest value
+                    // and not just the header.
                     worksheet.Columns().AdjustToContents();
 
-                    // Nothing touches the disk until this call. A failure before it leaves no
-                    // partial file; a failure during it is handled by the catch below.
-                    workbook.SaveAs(saveFileDialog.FileName);
+                    // Сохранение
+                    var saveFileDialog = new SaveFileDialog
+                    {
+                        FileName = $"Employees_{DateTime.Now:yyyyMMdd_HHmm}.xlsx",
+                        Filter = "Excel files (*.xlsx)|*.xlsx",
+                        Title = "Сохранить список сотрудников"
+                    };
 
-                    MessageBox.Show($"Данные экспортированы в файл:\n{saveFileDialog.FileName}",
-                        "Экспорт завершен", MessageBoxButton.OK, MessageBoxImage.Information);
-
-                    Logger.Info($"Экспорт сотрудников в Excel: {employees.Count} записей");
+                    // ShowDialog returns bool?, so the comparison with true treats both Cancel
+                    // (false) and null as "do not save".
+                    if (saveFileDialog.ShowDialog() == true)
+                    {
+                        workbook.SaveAs(saveFileDialog.FileName);
+                        // Success is only reported after the file is checked on disk, because
+                        // SaveAs can return without an exception and still leave no file.
+                        VerifyAndReport(saveFileDialog.FileName, employees.Count, "сотрудников");
+                    }
                 }
-                catch (Exception ex)
-                {
-                    MessageBox.Show($"Ошибка экспорта: {ex.Message}", "Ошибка",
-                        MessageBoxButton.OK, MessageBoxImage.Error);
-                    Logger.Error("Ошибка экспорта сотрудников", ex);
-                }
+            }
+            catch (UnauthorizedAccessException)
+            {
+                // This handler does not log the exception itself. The helper writes its own fixed
+                // log line.
+                ShowAccessDeniedHelp();
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Ошибка экспорта сотрудников", ex);
+                System.Windows.MessageBox.Show("Ошибка при экспорте: " + ex.Message, "Ошибка",
+                    System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
             }
         }
 
-        /// <summary>
-        /// Writes every instrument to one sheet with eight columns. It follows the same header and
-        /// row layout as the employee export.
-        /// </summary>
+        // Экспорт списка инструментов в Excel
         public void ExportToolsToExcel()
         {
-            var saveFileDialog = new SaveFileDialog
+            try
             {
-                Filter = "Excel Files|*.xlsx",
-                FileName = $"Инструменты_{DateTime.Now:yyyyMMdd}.xlsx",
-                Title = "Экспорт инструментов"
-            };
+                var tools = _dbService.GetAllTools();
 
-            if (saveFileDialog.ShowDialog() == true)
-            {
-                try
+                // This follows the same layout as the staff export: headers in row 1 and data from
+                // row 2.
+                using (var workbook = new XLWorkbook())
                 {
-                    var tools = _dbService.GetAllTools();
-                    var workbook = new XLWorkbook();
                     var worksheet = workbook.Worksheets.Add("Инструменты");
 
-                    // Заголовки
-                    worksheet.Cell(1, 1).Value = "ID";
-                    worksheet.Cell(1, 2).Value = "Номенклатурный номер";
-                    worksheet.Cell(1, 3).Value = "Серийный номер";
-                    worksheet.Cell(1, 4).Value = "Название";
-                    worksheet.Cell(1, 5).Value = "Категория";
-                    worksheet.Cell(1, 6).Value = "Статус";
-                    worksheet.Cell(1, 7).Value = "Срок калибровки";
-                    worksheet.Cell(1, 8).Value = "Текущий сотрудник";
-
-                    // Применяем стиль к заголовкам
-                    for (int i = 1; i <= 8; i++)
+                    string[] headers = { "ID", "Название", "Модель", "Инв. номер", "Статус" };
+                    for (int i = 0; i < headers.Length; i++)
                     {
-                        var cell = worksheet.Cell(1, i);
-                        cell.Style.Font.Bold = true;
-                        cell.Style.Fill.BackgroundColor = XLColor.FromHtml("#F2F2F2");
-                        cell.Style.Border.BottomBorder = XLBorderStyleValues.Thin;
+                        worksheet.Cell(1, i + 1).Value = headers[i];
                     }
+                    var headerRange = worksheet.Range(1, 1, 1, headers.Length);
+                    headerRange.Style.Font.Bold = true;
+                    headerRange.Style.Fill.BackgroundColor = XLColor.LightGreen;
+                    headerRange.Style.Border.OutsideBorder = XLBorderStyleValues.Thin;
+                    headerRange.Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Center;
 
-                    // Данные
                     for (int i = 0; i < tools.Count; i++)
                     {
                         var tool = tools[i];
-                        var row = i + 2;
+                        // Tool i is written to row i + 2, beneath the header row.
+                        int row = i + 2;
 
                         worksheet.Cell(row, 1).Value = tool.Id;
-                        worksheet.Cell(row, 2).Value = tool.NomenclatureNumber;
-                        worksheet.Cell(row, 3).Value = tool.SerialNumber ?? "";
-                        worksheet.Cell(row, 4).Value = tool.Name;
-                        worksheet.Cell(row, 5).Value = tool.Category ?? "";
-                        worksheet.Cell(row, 6).Value = tool.Status;
-
-                        if (tool.CalibrationDueDate.HasValue)
-                        {
-                            worksheet.Cell(row, 7).Value = tool.CalibrationDueDate.Value;
-
-                            // Выделение просроченной калибровки
-                            if (tool.CalibrationDueDate.Value < DateTime.Now)
-                            {
-                                worksheet.Cell(row, 7).Style.Font.FontColor = XLColor.Red;
-                            }
-                        }
-
-                        // Column 8 stays empty for instruments with no current borrower, including
-                        // ones where the name is an empty string.
-                        if (!string.IsNullOrEmpty(tool.CurrentEmployeeName))
-                        {
-                            worksheet.Cell(row, 8).Value = tool.CurrentEmployeeName;
-                        }
+                        worksheet.Cell(row, 2).Value = tool.Name;
+                        worksheet.Cell(row, 3).Value = tool.Model;
+                        worksheet.Cell(row, 4).Value = tool.InventoryNumber;
+                        // Status is written as stored. A tool imported without a status was given
+                        // "На складе" at import time.
+                        worksheet.Cell(row, 5).Value = tool.Status;
                     }
 
-                    // Автонастройка ширины
                     worksheet.Columns().AdjustToContents();
 
-                    workbook.SaveAs(saveFileDialog.FileName);
+                    var saveFileDialog = new SaveFileDialog
+                    {
+                        FileName = $"Tools_{DateTime.Now:yyyyMMdd_HHmm}.xlsx",
+                        Filter = "Excel files (*.xlsx)|*.xlsx",
+                        Title = "Сохранить список инструментов"
+                    };
 
-                    MessageBox.Show($"Данные экспортированы в файл:\n{saveFileDialog.FileName}",
-                        "Экспорт завершен", MessageBoxButton.OK, MessageBoxImage.Information);
-
-                    Logger.Info($"Экспорт инструментов в Excel: {tools.Count} записей");
+                    if (saveFileDialog.ShowDialog() == true)
+                    {
+                        workbook.SaveAs(saveFileDialog.FileName);
+                        VerifyAndReport(saveFileDialog.FileName, tools.Count, "инструментов");
+                    }
                 }
-                catch (Exception ex)
-                {
-                    MessageBox.Show($"Ошибка экспорта: {ex.Message}", "Ошибка",
-                        MessageBoxButton.OK, MessageBoxImage.Error);
-                    Logger.Error("Ошибка экспорта инструментов", ex);
-                }
+            }
+            catch (UnauthorizedAccessException)
+            {
+                ShowAccessDeniedHelp();
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Ошибка экспорта инструментов", ex);
+                System.Windows.MessageBox.Show("Ошибка при экспорте: " + ex.Message, "Ошибка",
+                    System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
             }
         }
 
-        /// <summary>
-        /// Exports loan records. The argument true is passed to GetIssuedTools so the sheet holds
-        /// the history; what that flag selects is defined in the database service.
-        /// </summary>
+        // Экспорт истории выдач в Excel
         public void ExportIssuesToExcel()
         {
-            var saveFileDialog = new SaveFileDialog
+            try
             {
-                Filter = "Excel Files|*.xlsx",
-                FileName = $"История_выдач_{DateTime.Now:yyyyMMdd}.xlsx",
-                Title = "Экспорт истории выдач"
-            };
+                var issues = _dbService.GetIssuesForExport();
 
-            if (saveFileDialog.ShowDialog() == true)
-            {
-                try
+                using (var workbook = new XLWorkbook())
                 {
-                    var issues = _dbService.GetIssuedTools(true);
-                    var workbook = new XLWorkbook();
-                    var worksheet = workbook.Worksheets.Add("История выдач");
+                    var worksheet = workbook.Worksheets.Add("Выдачи инструментов");
 
-                    // Заголовки
-                    worksheet.Cell(1, 1).Value = "ID";
-                    worksheet.Cell(1, 2).Value = "Инструмент";
-                    worksheet.Cell(1, 3).Value = "Сотрудник";
-                    worksheet.Cell(1, 4).Value = "Выдал";
-                    worksheet.Cell(1, 5).Value = "Дата выдачи";
-                    worksheet.Cell(1, 6).Value = "Предполагаемый возврат";
-                    worksheet.Cell(1, 7).Value = "Фактический возврат";
-                    worksheet.Cell(1, 8).Value = "Статус";
-                    worksheet.Cell(1, 9).Value = "Цель";
-
-                    // Применяем стиль к заголовкам
-                    for (int i = 1; i <= 9; i++)
+                    // These twelve headers must stay in the same order as the twelve cell writes
+                    // below. The header range and the row loop do not check each other.
+                    string[] headers = { "ID", "Инв.№", "Инструмент", "Модель", "Сотрудник", "Дата выдачи",
+                                        "Вернуть до", "Дата возврата", "Причина возврата", "Комплектация", "Кто выдал", "Статус" };
+                    for (int i = 0; i < headers.Length; i++)
                     {
-                        var cell = worksheet.Cell(1, i);
-                        cell.Style.Font.Bold = true;
-                        cell.Style.Fill.BackgroundColor = XLColor.FromHtml("#F2F2F2");
-                        cell.Style.Border.BottomBorder = XLBorderStyleValues.Thin;
+                        worksheet.Cell(1, i + 1).Value = headers[i];
                     }
+                    var headerRange = worksheet.Range(1, 1, 1, headers.Length);
+                    headerRange.Style.Font.Bold = true;
+                    headerRange.Style.Fill.BackgroundColor = XLColor.LightSalmon;
+                    headerRange.Style.Border.OutsideBorder = XLBorderStyleValues.Thin;
+                    headerRange.Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Center;
 
-                    // Данные
                     for (int i = 0; i < issues.Count; i++)
                     {
                         var issue = issues[i];
-                        var row = i + 2;
+                        int row = i + 2;
 
                         worksheet.Cell(row, 1).Value = issue.Id;
-                        worksheet.Cell(row, 2).Value = issue.ToolName ?? "";
-                        worksheet.Cell(row, 3).Value = issue.EmployeeName ?? "";
-                        worksheet.Cell(row, 4).Value = issue.IssuedByName ?? "";
-                        worksheet.Cell(row, 5).Value = issue.IssueDate;
-
-                        if (issue.ExpectedReturnDate.HasValue)
-                            worksheet.Cell(row, 6).Value = issue.ExpectedReturnDate.Value;
-
-                        if (issue.ActualReturnDate.HasValue)
-                            worksheet.Cell(row, 7).Value = issue.ActualReturnDate.Value;
-
-                        worksheet.Cell(row, 8).Value = issue.Status;
-
-                        if (!string.IsNullOrEmpty(issue.Purpose))
-                        {
-                            worksheet.Cell(row, 9).Value = issue.Purpose;
-                        }
-
-                        // Подсветка просроченных возвратов
-                        if (issue.ExpectedReturnDate.HasValue &&
-                            issue.ExpectedReturnDate.Value < DateTime.Now &&
-                            !issue.ActualReturnDate.HasValue)
-                        {
-                            worksheet.Cell(row, 6).Style.Font.FontColor = XLColor.Red;
-                        }
+                        worksheet.Cell(row, 2).Value = issue.InventoryNumber;
+                        worksheet.Cell(row, 3).Value = issue.ToolName;
+                        worksheet.Cell(row, 4).Value = issue.ToolModel;
+                        worksheet.Cell(row, 5).Value = issue.EmployeeName;
+                        // The date columns use the *Display properties, so the sheet gets
+                        // preformatted text, not Excel date values.
+                        worksheet.Cell(row, 6).Value = issue.IssueDateDisplay;
+                        worksheet.Cell(row, 7).Value = issue.PlannedReturnDateDisplay;
+                        worksheet.Cell(row, 8).Value = issue.ActualReturnDateDisplay;
+                        worksheet.Cell(row, 9).Value = issue.ReturnReason ?? "";
+                        worksheet.Cell(row, 10).Value = issue.Notes ?? "";
+                        worksheet.Cell(row, 11).Value = issue.IssuedBy ?? "";
+                        worksheet.Cell(row, 12).Value = issue.Status;
                     }
 
-                    // Автонастройка ширины
                     worksheet.Columns().AdjustToContents();
 
-                    workbook.SaveAs(saveFileDialog.FileName);
+                    var saveFileDialog = new SaveFileDialog
+                    {
+                        FileName = $"Issues_{DateTime.Now:yyyyMMdd_HHmm}.xlsx",
+                        Filter = "Excel files (*.xlsx)|*.xlsx",
+                        Title = "Сохранить историю выдач"
+                    };
 
-                    MessageBox.Show($"Данные экспортированы в файл:\n{saveFileDialog.FileName}",
-                        "Экспорт завершен", MessageBoxButton.OK, MessageBoxImage.Information);
-
-                    Logger.Info($"Экспорт выдач в Excel: {issues.Count} записей");
+                    if (saveFileDialog.ShowDialog() == true)
+                    {
+                        workbook.SaveAs(saveFileDialog.FileName);
+                        // The reported count is the number of issue records read, not the number
+                        // of distinct tools.
+                        VerifyAndReport(saveFileDialog.FileName, issues.Count, "записей о выдачах");
+                    }
                 }
-                catch (Exception ex)
+            }
+            catch (UnauthorizedAccessException)
+            {
+                ShowAccessDeniedHelp();
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Ошибка экспорта выдач", ex);
+                System.Windows.MessageBox.Show("Ошибка при экспорте: " + ex.Message, "Ошибка",
+                    System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+            }
+        }
+
+        // Проверяет, что файл реально появился на диске, и честно сообщает об этом.
+        private static void VerifyAndReport(string path, int count, string what)
+        {
+            // This is a File.Exists check straight after SaveAs. A file that was written and then
+            // removed at once shows up here as missing.
+            if (File.Exists(path))
+            {
+                Logger.Info($"Экспорт: сохранено {count} {what} в {path}");
+                System.Windows.MessageBox.Show($"Экспорт завершен!\nСохранено {count} {what}.\n\nФайл:\n{path}",
+                    "Успех", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+            }
+            else
+            {
+                // A missing file is logged as an error but raises no exception, so the caller's
+                // catch blocks never see it.
+                Logger.Error("Экспорт: файл отсутствует после SaveAs: " + path);
+                System.Windows.MessageBox.Show(
+                    "Файл не удалось создать по указанному пути.\n\n" +
+                    "Путь: " + path + "\n\n" +
+                    "Возможные причины:\n" +
+                    "• Windows заблокировала запись (см. «Недопустимые изменения заблокированы»);\n" +
+                    "• антивирус удалил файл сразу после создания;\n" +
+                    "• нет прав записи в эту папку.\n\n" +
+                    "Попробуйте сохранить в другую папку (например D:\\ или Загрузки).",
+                    "Ошибка сохранения",
+                    System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+            }
+        }
+
+        // Подсказка по «Защите от программ-шантажистов» (Controlled Folder Access).
+        private static void ShowAccessDeniedHelp()
+        {
+            // The log text names Controlled Folder Access only as a likely cause. Any
+            // UnauthorizedAccessException from an export ends up here.
+            Logger.Error("Экспорт заблокирован: отказано в доступе (вероятно, Controlled Folder Access)");
+            var answer = System.Windows.MessageBox.Show(
+                "Windows запретила программе запись файла в эту папку.\n\n" +
+                "Обычно это «Защита от программ-шантажистов» (Безопасность Windows):\n" +
+                "в уведомлениях вы могли видеть «Недопустимые изменения заблокированы».\n\n" +
+                "── ЧТО ДЕЛАТЬ ──\n\n" +
+                "Вариант 1 (быстрый): при сохранении выберите папку,\n" +
+                "не защищённую Windows (например, D:\\ или Загрузки).\n\n" +
+                "Вариант 2 (постоянный): разрешите программе запись:\n" +
+                "Параметры → Конфиденциальность и защита → Безопасность Windows →\n" +
+                "Защита от вирусов и угроз → Управление защитой от программ-шантажистов →\n" +
+                "Доступ к контролируемым папкам → Разрешить приложению →\n" +
+                "укажите InstrumentAI.exe.\n\n" +
+                "Открыть настройки сейчас?",
+                "Запись заблокирована Windows",
+                System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Warning);
+
+            // Settings open only if the user answers Yes. No gives just the written instructions.
+            if (answer == System.Windows.MessageBoxResult.Yes)
+            {
+                try
                 {
-                    MessageBox.Show($"Ошибка экспорта: {ex.Message}", "Ошибка",
-                        MessageBoxButton.OK, MessageBoxImage.Error);
-                    Logger.Error("Ошибка экспорта выдач", ex);
+                    // The windowsdefender: URI is tried first. If launching it throws, the general
+                    // ms-settings page is tried instead.
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
+                    {
+                        FileName = "windowsdefender://RansomwareProtection",
+                        UseShellExecute = true
+                    });
+                }
+                catch
+                {
+                    try
+                    {
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
+                        {
+                            FileName = "ms-settings:windowsdefender",
+                            UseShellExecute = true
+                        });
+                    }
+                    catch { }
                 }
             }
         }
 
-        /// <summary>
-        /// Reads the first sheet of the chosen file, asks for confirmation, then adds employees one
-        /// at a time. The .xls extension is offered in the filter, but the file is opened with
-        /// XLWorkbook.
-        /// </summary>
+        // Импорт списка сотрудников из Excel
         public void ImportEmployeesFromExcel()
         {
-            var openFileDialog = new OpenFileDialog
+            try
             {
-                Filter = "Excel Files|*.xlsx;*.xls",
-                Title = "Выберите файл с сотрудниями"
-            };
-
-            if (openFileDialog.ShowDialog() == true)
-            {
-                try
+                var openFileDialog = new OpenFileDialog
                 {
-                    // Reading happens before the prompt, so the count shown to the user covers
-                    // only rows that parsed. Rows that failed to parse were already logged and
-                    // left out.
-                    var employees = ReadEmployeesFromExcel(openFileDialog.FileName);
+                    Filter = "Excel files (*.xlsx)|*.xlsx",
+                    Title = "Выберите файл для импорта сотрудников"
+                };
 
-                    var result = MessageBox.Show(
-                        $"Найдено {employees.Count} сотрудников.\n" +
-                        "Добавить их в базу данных?",
-                        "Импорт данных",
-                        MessageBoxButton.YesNo,
-                        MessageBoxImage.Question);
-
-                    if (result == MessageBoxResult.Yes)
+                if (openFileDialog.ShowDialog() == true)
+                {
+                    // Only the first worksheet is read. Any other sheets in the file are ignored.
+                    using (var workbook = new XLWorkbook(openFileDialog.FileName))
                     {
-                        int added = 0;
-                        // Each insert is tried on its own. A failing row is logged and skipped,
-                        // and the rows already added stay in the database. Nothing is rolled back.
-                        foreach (var employee in employees)
+                        var worksheet = workbook.Worksheet(1);
+                        // RangeUsed() returns null on an empty sheet, so the ?. makes rows null. A
+                        // sheet with only a header row gives an empty sequence instead, and
+                        // reports zero imported.
+                        var rows = worksheet.RangeUsed()?.RowsUsed().Skip(1); // Пропускаем заголовок
+
+                        // This check only catches a completely empty sheet. It does not catch a
+                        // header-only sheet.
+                        if (rows == null)
+                        {
+                            System.Windows.MessageBox.Show("Файл пуст или не содержит данных.", "Ошибка",
+                                System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+                            return;
+                        }
+
+                        int imported = 0;
+                        int errors = 0;
+                        List<string> errorMessages = new List<string>();
+
+                        // Each row has its own try, so one bad row is counted and skipped without
+                        // stopping the rest of the import.
+                        foreach (var row in rows)
                         {
                             try
                             {
+                                // Структура: ФИО | Цех | Должность | Телефон
+                                string fullName = row.Cell(1).GetString().Trim();
+                                string workshopName = row.Cell(2).GetString().Trim();
+                                string positionName = row.Cell(3).GetString().Trim();
+                                // A missing phone becomes an empty string, which GetString returns
+                                // for a blank cell, not null.
+                                string phone = row.Cell(4).GetString().Trim();
+
+                                // Full name, workshop and position are required. Rows missing any
+                                // of them count as errors but add no detail line, so the error
+                                // total can be higher than the number of messages shown.
+                                if (string.IsNullOrWhiteSpace(fullName) || 
+                                    string.IsNullOrWhiteSpace(workshopName) || 
+                                    string.IsNullOrWhiteSpace(positionName))
+                                {
+                                    errors++;
+                                    continue;
+                                }
+
+                                // Поиск или создание цеха
+                                int workshopId = GetOrCreateWorkshop(workshopName);
+                                // The workshop and position are created before the employee is
+                                // added. If AddEmployee then fails, the new lookup rows stay in
+                                // the database.
+                                int positionId = GetOrCreatePosition(positionName);
+
+                                var employee = new Employee
+                                {
+                                    FullName = fullName,
+                                    WorkshopId = workshopId,
+                                    PositionId = positionId,
+                                    Phone = phone
+                                };
+
+                                // No duplicate check is made for employees. Importing the same
+                                // file twice adds every person again.
                                 _dbService.AddEmployee(employee);
-                                added++;
+                                imported++;
                             }
                             catch (Exception ex)
                             {
-                                Logger.Error($"Ошибка при добавлении сотрудника {employee.FullName}", ex);
+                                errors++;
+                                errorMessages.Add($"Ошибка в строке: {ex.Message}");
                             }
                         }
 
-                        // "added" can be lower than the total when some inserts threw exceptions.
-                        // Both numbers are shown so the user can see the gap.
-                        MessageBox.Show($"Успешно импортировано {added} из {employees.Count} сотрудников",
-                            "Импорт завершен", MessageBoxButton.OK, MessageBoxImage.Information);
+                        string message = $"Импорт завершен!\n✅ Импортировано: {imported}\n❌ Ошибок: {errors}";
+                        if (errorMessages.Any())
+                        {
+                            // Only the first five error details are shown. The error count still
+                            // includes all of them.
+                            message += "\n\nДетали ошибок:\n" + string.Join("\n", errorMessages.Take(5));
+                        }
 
-                        Logger.Info($"Импорт сотрудников из Excel: {added} из {employees.Count}");
+                        // The warning icon is chosen by the error count, so rows skipped silently
+                        // for blank fields still trigger a warning.
+                        System.Windows.MessageBox.Show(message, "Результат импорта",
+                            System.Windows.MessageBoxButton.OK, 
+                            errors > 0 ? System.Windows.MessageBoxImage.Warning : System.Windows.MessageBoxImage.Information);
                     }
                 }
-                catch (Exception ex)
-                {
-                    MessageBox.Show($"Ошибка импорта: {ex.Message}", "Ошибка",
-                        MessageBoxButton.OK, MessageBoxImage.Error);
-                    Logger.Error("Ошибка импорта сотрудников", ex);
-                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Ошибка импорта сотрудников", ex);
+                System.Windows.MessageBox.Show("Ошибка при импорте: " + ex.Message, "Ошибка",
+                    System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
             }
         }
 
-        /// <summary>
-        /// The same flow as the employee import, applied to instruments. Only rows that have a
-        /// nomenclature number and a name reach the prompt.
-        /// </summary>
+        // Импорт списка инструментов из Excel
         public void ImportToolsFromExcel()
         {
-            var openFileDialog = new OpenFileDialog
+            try
             {
-                Filter = "Excel Files|*.xlsx;*.xls",
-                Title = "Выберите файл с инструментами"
-            };
-
-            if (openFileDialog.ShowDialog() == true)
-            {
-                try
+                var openFileDialog = new OpenFileDialog
                 {
-                    var tools = ReadToolsFromExcel(openFileDialog.FileName);
+                    Filter = "Excel files (*.xlsx)|*.xlsx",
+                    Title = "Выберите файл для импорта инструментов"
+                };
 
-                    var result = MessageBox.Show(
-                        $"Найдено {tools.Count} инструментов.\n" +
-                        "Добавить их в базу данных?",
-                        "Импорт данных",
-                        MessageBoxButton.YesNo,
-                        MessageBoxImage.Question);
-
-                    if (result == MessageBoxResult.Yes)
+                if (openFileDialog.ShowDialog() == true)
+                {
+                    using (var workbook = new XLWorkbook(openFileDialog.FileName))
                     {
-                        int added = 0;
-                        foreach (var tool in tools)
+                        var worksheet = workbook.Worksheet(1);
+                        var rows = worksheet.RangeUsed()?.RowsUsed().Skip(1);
+
+                        if (rows == null)
+                        {
+                            System.Windows.MessageBox.Show("Файл пуст или не содержит данных.", "Ошибка",
+                                System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+                            return;
+                        }
+
+                        int imported = 0;
+                        int errors = 0;
+                        List<string> errorMessages = new List<string>();
+
+                        foreach (var row in rows)
                         {
                             try
                             {
+                                // Структура: Название | Модель | Инв. номер | Статус
+                                string toolName = row.Cell(1).GetString().Trim();
+                                string model = row.Cell(2).GetString().Trim();
+                                string inventoryNumber = row.Cell(3).GetString().Trim();
+                                string status = row.Cell(4).GetString().Trim();
+
+                                // Name, model and inventory number are required. A blank status is
+                                // allowed and gets a default value further down.
+                                if (string.IsNullOrWhiteSpace(toolName) || 
+                                    string.IsNullOrWhiteSpace(model) || 
+                                    string.IsNullOrWhiteSpace(inventoryNumber))
+                                {
+                                    errors++;
+                                    continue;
+                                }
+
+                                // Проверка уникальности инв. номера
+                                if (!_dbService.IsInventoryNumberUnique(inventoryNumber))
+                                {
+                                    errors++;
+                                    errorMessages.Add($"Инв.№ {inventoryNumber} уже существует");
+                                    continue;
+                                }
+
+                                int toolNameId = GetOrCreateToolName(toolName);
+                                int toolModelId = GetOrCreateToolModel(model);
+
+                                // Статус по умолчанию "На складе" если не указан
+                                if (string.IsNullOrWhiteSpace(status))
+                                {
+                                    // An empty status defaults to "На складе", the same value the
+                                    // template shows as its example.
+                                    status = "На складе";
+                                }
+
+                                var tool = new Tool
+                                {
+                                    NameId = toolNameId,
+                                    ModelId = toolModelId,
+                                    InventoryNumber = inventoryNumber,
+                                    Status = status
+                                };
+
+                                // Inventory numbers are checked only before each add. If two rows
+                                // in the same file share a number, both rows pass the check made
+                                // before either one is stored.
                                 _dbService.AddTool(tool);
-                                added++;
+                                imported++;
                             }
                             catch (Exception ex)
                             {
-                                Logger.Error($"Ошибка при добавлении инструмента {tool.Name}", ex);
+                                errors++;
+                                errorMessages.Add($"Ошибка: {ex.Message}");
                             }
                         }
 
-                        MessageBox.Show($"Успешно импортировано {added} из {tools.Count} инструментов",
-                            "Импорт завершен", MessageBoxButton.OK, MessageBoxImage.Information);
-
-                        Logger.Info($"Импорт инструментов из Excel: {added} из {tools.Count}");
-                    }
-                }
-                catch (Exception ex)
-                {
-                    MessageBox.Show($"Ошибка импорта: {ex.Message}", "Ошибка",
-                        MessageBoxButton.OK, MessageBoxImage.Error);
-                    Logger.Error("Ошибка импорта инструментов", ex);
-                }
-            }
-        }
-
-        /// <summary>
-        /// Column layout for employees: 1 full name, 2 position, 3 shop, 4 direct supervisor, 5
-        /// immediate supervisor, 6 hire date. Every imported employee is set to active. Empty names
-        /// are not filtered out here.
-        /// </summary>
-        private ObservableCollection<Employee> ReadEmployeesFromExcel(string filePath)
-        {
-            var employees = new ObservableCollection<Employee>();
-
-            using (var workbook = new XLWorkbook(filePath))
-            {
-                var worksheet = workbook.Worksheet(1);
-                // RowsUsed skips blank rows, and Skip(1) drops the first used row as the header.
-                // If the header row is empty, the first data row would be dropped instead.
-                var rows = worksheet.RowsUsed().Skip(1); // Пропускаем заголовок
-
-                foreach (var row in rows)
-                {
-                    try
-                    {
-                        // GetDateTime throws when cell 6 does not hold a date value. That rejects
-                        // the whole row through the catch below rather than importing it without a
-                        // date.
-                        var employee = new Employee
+                        string message = $"Импорт инструментов завершен!\n✅ Импортировано: {imported}\n❌ Ошибок: {errors}";
+                        if (errorMessages.Any())
                         {
-                            FullName = row.Cell(1).GetString()?.Trim(),
-                            Position = row.Cell(2).GetString()?.Trim(),
-                            Shop = row.Cell(3).GetString()?.Trim(),
-                            DirectSupervisor = row.Cell(4).GetString()?.Trim(),
-                            ImmediateSupervisor = row.Cell(5).GetString()?.Trim(),
-                            HireDate = row.Cell(6).GetDateTime(),
-                            IsActive = true
-                        };
+                            message += "\n\nДетали ошибок:\n" + string.Join("\n", errorMessages.Take(5));
+                        }
 
-                        employees.Add(employee);
-                    }
-                    catch (Exception ex)
-                    {
-                        Logger.Error($"Ошибка при чтении строки {row.RowNumber()} в Excel", ex);
-                        continue;
+                        System.Windows.MessageBox.Show(message, "Результат импорта",
+                            System.Windows.MessageBoxButton.OK,
+                            errors > 0 ? System.Windows.MessageBoxImage.Warning : System.Windows.MessageBoxImage.Information);
                     }
                 }
             }
-
-            return employees;
-        }
-
-        /// <summary>
-        /// Column layout for instruments: 1 nomenclature number, 2 serial number, 3 name, 4
-        /// category, 5 calibration interval in months. Every imported tool starts with status
-        /// "Исправен".
-        /// </summary>
-        private ObservableCollection<Tool> ReadToolsFromExcel(string filePath)
-        {
-            var tools = new ObservableCollection<Tool>();
-
-            using (var workbook = new XLWorkbook(filePath))
+            catch (Exception ex)
             {
-                var worksheet = workbook.Worksheet(1);
-                var rows = worksheet.RowsUsed().Skip(1); // Пропускаем заголовок
-
-                foreach (var row in rows)
-                {
-                    try
-                    {
-                        var nomenclatureNumber = row.Cell(1).GetString()?.Trim();
-
-                        // Проверяем обязательные поля
-                        if (string.IsNullOrWhiteSpace(nomenclatureNumber))
-                            continue;
-
-                        var name = row.Cell(3).GetString()?.Trim();
-                        if (string.IsNullOrWhiteSpace(name))
-                            continue;
-
-                        var tool = new Tool
-                        {
-                            NomenclatureNumber = nomenclatureNumber,
-                            SerialNumber = row.Cell(2).GetString()?.Trim(),
-                            Name = name,
-                            Category = row.Cell(4).GetString()?.Trim(),
-                            CalibrationIntervalMonths = row.Cell(5).TryGetValue<int>(out var interval) ? interval : null,
-                            Status = "Исправен"
-                        };
-
-                        tools.Add(tool);
-                    }
-                    catch (Exception ex)
-                    {
-                        Logger.Error($"Ошибка при чтении строки {row.RowNumber()} в Excel", ex);
-                        continue;
-                    }
-                }
+                Logger.Error("Ошибка импорта инструментов", ex);
+                System.Windows.MessageBox.Show("Ошибка при импорте: " + ex.Message, "Ошибка",
+                    System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
             }
+        }
 
-            return tools;
+        // Вспомогательные методы
+        private int GetOrCreateWorkshop(string name)
+        {
+            // The whole workshop list is reloaded on every call, so a new workshop added by an
+            // earlier row is found by later rows.
+            var workshops = _dbService.GetAllWorkshops();
+            var existing = workshops.FirstOrDefault(w => w.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+            if (existing != null)
+                return existing.Id;
+
+            // Add returns no id here. The id is found by reading the list again, and First throws
+            // if the new row cannot be matched.
+            _dbService.AddWorkshop(name);
+            return _dbService.GetAllWorkshops().First(w => w.Name.Equals(name, StringComparison.OrdinalIgnoreCase)).Id;
         }
 
         /// <summary>
-        /// Saves a fill-in sheet whose columns match what ReadEmployeesFromExcel expects.
+        /// This works the same way as GetOrCreateWorkshop, for positions.
         /// </summary>
+        private int GetOrCreatePosition(string name)
+        {
+            var positions = _dbService.GetAllPositions();
+            var existing = positions.FirstOrDefault(p => p.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+            if (existing != null)
+                return existing.Id;
+
+            _dbService.AddPosition(name);
+            return _dbService.GetAllPositions().First(p => p.Name.Equals(name, StringComparison.OrdinalIgnoreCase)).Id;
+        }
+
+        /// <summary>
+        /// This works the same way as GetOrCreateWorkshop, for tool names.
+        /// </summary>
+        private int GetOrCreateToolName(string name)
+        {
+            var toolNames = _dbService.GetAllToolNames();
+            var existing = toolNames.FirstOrDefault(n => n.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+            if (existing != null)
+                return existing.Id;
+
+            _dbService.AddToolName(name);
+            return _dbService.GetAllToolNames().First(n => n.Name.Equals(name, StringComparison.OrdinalIgnoreCase)).Id;
+        }
+
+        /// <summary>
+        /// This works the same way, but matches on the Model property instead of Name.
+        /// </summary>
+        private int GetOrCreateToolModel(string model)
+        {
+            var models = _dbService.GetAllToolModels();
+            var existing = models.FirstOrDefault(m => m.Model.Equals(model, StringComparison.OrdinalIgnoreCase));
+            if (existing != null)
+                return existing.Id;
+
+            _dbService.AddToolModel(model);
+            return _dbService.GetAllToolModels().First(m => m.Model.Equals(model, StringComparison.OrdinalIgnoreCase)).Id;
+        }
+
+        // Скачать пустой шаблон для сотрудников
         public void DownloadEmployeeTemplate()
         {
-            var saveFileDialog = new SaveFileDialog
+            // Unlike the exports, this method has no try/catch. Errors from SaveAs, including
+            // access denied, reach the caller.
+            using (var workbook = new XLWorkbook())
             {
-                Filter = "Excel Files|*.xlsx",
-                FileName = "Шаблон_сотрудников.xlsx",
-                Title = "Сохранить шаблон сотрудников"
-            };
+                var worksheet = workbook.Worksheets.Add("Шаблон сотрудников");
 
-            if (saveFileDialog.ShowDialog() == true)
-            {
-                try
+                // Заголовки
+                worksheet.Cell(1, 1).Value = "ФИО";
+                // The column order here must match the order ImportEmployeesFromExcel reads: name,
+                // workshop, position, phone.
+                worksheet.Cell(1, 2).Value = "Цех";
+                worksheet.Cell(1, 3).Value = "Должность";
+                worksheet.Cell(1, 4).Value = "Телефон";
+
+                var headerRange = worksheet.Range(1, 1, 1, 4);
+                headerRange.Style.Font.Bold = true;
+                headerRange.Style.Fill.BackgroundColor = XLColor.LightBlue;
+                headerRange.Style.Border.OutsideBorder = XLBorderStyleValues.Thin;
+
+                // Пример строки
+                worksheet.Cell(2, 1).Value = "Иванов Иван Иванович";
+                worksheet.Cell(2, 2).Value = "Механический";
+                worksheet.Cell(2, 3).Value = "Токарь";
+                worksheet.Cell(2, 4).Value = "8-999-123-45-67";
+
+                worksheet.Columns().AdjustToContents();
+
+                var saveFileDialog = new SaveFileDialog
                 {
-                    var workbook = new XLWorkbook();
-                    var worksheet = workbook.Worksheets.Add("Сотрудники");
+                    FileName = $"EmployeeTemplate_{DateTime.Now:yyyyMMdd}.xlsx",
+                    Filter = "Excel files (*.xlsx)|*.xlsx",
+                    Title = "Сохранить шаблон сотрудников"
+                };
 
-                    // Заголовки
-                    worksheet.Cell(1, 1).Value = "ФИО";
-                    worksheet.Cell(1, 2).Value = "Должность";
-                    worksheet.Cell(1, 3).Value = "Цех";
-                    worksheet.Cell(1, 4).Value = "Прямой начальник";
-                    worksheet.Cell(1, 5).Value = "Непосредственный руководитель";
-                    worksheet.Cell(1, 6).Value = "Дата найма (dd.MM.yyyy)";
-
-                    // Стиль заголовков
-                    for (int i = 1; i <= 6; i++)
-                    {
-                        var cell = worksheet.Cell(1, i);
-                        cell.Style.Font.Bold = true;
-                        cell.Style.Fill.BackgroundColor = XLColor.FromHtml("#F2F2F2");
-                    }
-
-                    // Примеры данных
-                    worksheet.Cell(2, 1).Value = "Иванов Иван Иванович";
-                    worksheet.Cell(2, 2).Value = "Геодезист";
-                    worksheet.Cell(2, 3).Value = "Геодезисты";
-                    worksheet.Cell(2, 4).Value = "Петров Петр Петрович";
-                    worksheet.Cell(2, 5).Value = "Сидоров А.А.";
-                    // The sample row is written as text, while the import calls GetDateTime on
-                    // column 6. The sample is also on row 2, so it gets imported like real data if
-                    // it is left in place.
-                    worksheet.Cell(2, 6).Value = "01.01.2020";
-
-                    // Инструкция
-                    worksheet.Cell(4, 1).Value = "Инструкция:";
-                    worksheet.Cell(4, 1).Style.Font.Bold = true;
-                    worksheet.Cell(5, 1).Value = "1. Заполните данные начиная со строки 2";
-                    worksheet.Cell(6, 1).Value = "2. Дата найма в формате дд.MM.yyyy";
-                    worksheet.Cell(7, 1).Value = "3. ФИО обязательно для заполнения";
-                    worksheet.Cell(8, 1).Value = "4. Ссылка на руководителя указывается по ID из системы";
-
-                    // Автонастройка ширины
-                    worksheet.Columns().AdjustToContents();
-
+                if (saveFileDialog.ShowDialog() == true)
+                {
                     workbook.SaveAs(saveFileDialog.FileName);
-
-                    MessageBox.Show("Шаблон сохранен успешно", "Готово",
-                        MessageBoxButton.OK, MessageBoxImage.Information);
-                    Logger.Info("Шаблон сотрудников скачан");
-                }
-                catch (Exception ex)
-                {
-                    MessageBox.Show($"Ошибка при создании шаблона: {ex.Message}", "Ошибка",
-                        MessageBoxButton.OK, MessageBoxImage.Error);
-                    Logger.Error("Ошибка создания шаблона сотрудников", ex);
+                    // The count of 1 only fills the success message. It reports the single saved
+                    // file.
+                    VerifyAndReport(saveFileDialog.FileName, 1, "шаблон");
                 }
             }
         }
 
-        /// <summary>
-        /// Saves a fill-in sheet whose columns match what ReadToolsFromExcel expects.
-        /// </summary>
+        // Скачать пустой шаблон для инструментов
         public void DownloadToolTemplate()
         {
-            var saveFileDialog = new SaveFileDialog
+            // Like the staff template, this has no try/catch, so save errors go to the caller.
+            using (var workbook = new XLWorkbook())
             {
-                Filter = "Excel Files|*.xlsx",
-                FileName = "Шаблон_инструментов.xlsx",
-                Title = "Сохранить шаблон инструментов"
-            };
+                var worksheet = workbook.Worksheets.Add("Шаблон инструментов");
 
-            if (saveFileDialog.ShowDialog() == true)
-            {
-                try
+                // Заголовки
+                worksheet.Cell(1, 1).Value = "Название";
+                worksheet.Cell(1, 2).Value = "Модель";
+                worksheet.Cell(1, 3).Value = "Инвентарный номер";
+                worksheet.Cell(1, 4).Value = "Статус";
+
+                var headerRange = worksheet.Range(1, 1, 1, 4);
+                headerRange.Style.Font.Bold = true;
+                headerRange.Style.Fill.BackgroundColor = XLColor.LightGreen;
+                headerRange.Style.Border.OutsideBorder = XLBorderStyleValues.Thin;
+
+                // Пример строки
+                worksheet.Cell(2, 1).Value = "Дрель";
+                worksheet.Cell(2, 2).Value = "Bosch GSB 13";
+                // If the example row is imported, DR-001 becomes a real inventory number, and
+                // later rows using it are rejected.
+                worksheet.Cell(2, 3).Value = "DR-001";
+                worksheet.Cell(2, 4).Value = "На складе";
+
+                worksheet.Columns().AdjustToContents();
+
+                var saveFileDialog = new SaveFileDialog
                 {
-                    var workbook = new XLWorkbook();
-                    var worksheet = workbook.Worksheets.Add("Инструменты");
+                    FileName = $"ToolTemplate_{DateTime.Now:yyyyMMdd}.xlsx",
+                    Filter = "Excel files (*.xlsx)|*.xlsx",
+                    Title = "Сохранить шаблон инструментов"
+                };
 
-                    // Заголовки
-                    worksheet.Cell(1, 1).Value = "Номенклатурный номер";
-                    worksheet.Cell(1, 2).Value = "Серийный номер";
-                    worksheet.Cell(1, 3).Value = "Название";
-                    worksheet.Cell(1, 4).Value = "Категория";
-                    worksheet.Cell(1, 5).Value = "Интервал калибровки (месяцы)";
-
-                    // Стиль заголовков
-                    for (int i = 1; i <= 5; i++)
-                    {
-                        var cell = worksheet.Cell(1, i);
-                        cell.Style.Font.Bold = true;
-                        cell.Style.Fill.BackgroundColor = XLColor.FromHtml("#F2F2F2");
-                    }
-
-                    // Примеры данных
-                    worksheet.Cell(2, 1).Value = "ГК-001";
-                    worksheet.Cell(2, 2).Value = "SN12345";
-                    worksheet.Cell(2, 3).Value = "Тахеометр Leica TS16";
-                    worksheet.Cell(2, 4).Value = "Геодезия";
-                    // The interval is written as the text "12", so when the import reads it
-                    // through TryGetValue<int> the outcome depends on how ClosedXML converts text.
-                    worksheet.Cell(2, 5).Value = "12";
-
-                    // Инструкция
-                    worksheet.Cell(4, 1).Value = "Инструкция:";
-                    worksheet.Cell(4, 1).Style.Font.Bold = true;
-                    worksheet.Cell(5, 1).Value = "1. Заполните данные начиная со строки 2";
-                    worksheet.Cell(6, 1).Value = "2. Номенклатурный номер и Название обязательны для заполнения";
-                    worksheet.Cell(7, 1).Value = "3. Интервал калибровки указывается в месяцах (число)";
-                    worksheet.Cell(8, 1).Value = "4. Серийный номер и Категория не обязательны";
-
-                    // Автонастройка ширины
-                    worksheet.Columns().AdjustToContents();
-
+                if (saveFileDialog.ShowDialog() == true)
+                {
                     workbook.SaveAs(saveFileDialog.FileName);
-
-                    MessageBox.Show("Шаблон сохранен успешно", "Готово",
-                        MessageBoxButton.OK, MessageBoxImage.Information);
-                    Logger.Info("Шаблон инструментов скачан");
-                }
-                catch (Exception ex)
-                {
-                    MessageBox.Show($"Ошибка при создании шаблона: {ex.Message}", "Ошибка",
-                        MessageBoxButton.OK, MessageBoxImage.Error);
-                    Logger.Error("Ошибка создания шаблона инструментов", ex);
+                    VerifyAndReport(saveFileDialog.FileName, 1, "шаблон");
                 }
             }
         }

@@ -1,5 +1,4 @@
 using InstrumentAI.Data;
-using InstrumentAI.Helpers;
 using InstrumentAI.Models;
 using System;
 using System.Collections.ObjectModel;
