@@ -104,5 +104,34 @@ namespace InstrumentAI.Services
                 catch { }
             }
         }
+
+        // ===== Сервер обновлений =====
+
+        /// <summary>
+        /// Адрес сервера обновлений (например "http://updates.local:8000"). По умолчанию не задан:
+        /// тогда обновления не проверяются.
+        /// </summary>
+        public static string? UpdateServerUrl
+        {
+            get
+            {
+                try
+                {
+                    using var key = Registry.CurrentUser.OpenSubKey(RegPath);
+                    var v = key?.GetValue("UpdateServerUrl") as string;
+                    return string.IsNullOrWhiteSpace(v) ? null : v;
+                }
+                catch { return null; }
+            }
+            set
+            {
+                try
+                {
+                    using var key = Registry.CurrentUser.CreateSubKey(RegPath);
+                    key?.SetValue("UpdateServerUrl", value ?? "", RegistryValueKind.String);
+                }
+                catch { }
+            }
+        }
     }
 }

@@ -5,8 +5,8 @@ using System.Runtime.CompilerServices;
 namespace InstrumentAI.Tests
 {
     /// <summary>
-    /// Points the user's AppData (on Linux: $XDG_CONFIG_HOME) at a fresh temporary folder before
-    /// any test touches the database, the logs or the backups.
+    /// Points the user's AppData (on Linux: $XDG_CONFIG_HOME) and the temp path at a fresh folder before
+    /// any test touches the database, the logs, the backups or the update downloads.
     /// </summary>
     internal static class TestEnvironment
     {
@@ -18,6 +18,8 @@ namespace InstrumentAI.Tests
             AppDataRoot = Path.Combine(Path.GetTempPath(), "instrumentai-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(AppDataRoot);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", AppDataRoot);
+            // Update downloads go under the temp path.
+            Environment.SetEnvironmentVariable("TMPDIR", AppDataRoot);
         }
     }
 }

@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using InstrumentAI.Models;
+using InstrumentAI.Services;
+using Xunit;
+
+namespace InstrumentAI.Tests
+{
+    public class ServiceTests
+    {
+        private static string StubsDir()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "stubs")))
+                dir = dir.Parent;
+            return Path.Combine(dir!.FullName, "stubs");
+        }
+
+        private static Process StartStub(params string[] args)
+        {
+            var psi = new ProcessStartInfo("bash") { UseShellExecute = false };
+            foreach (var a in args) psi.ArgumentList.Add(a);
+            return Process.Start(psi)!;
+        }
+
+        private static void Stop(Process p)
+        {
+            try { p.Kill(entireProcessTree: true); p.WaitForExit(5000); } catch { }
+        }
+
+        [Fact]
+        public void Qr_LabelTextAndBareNumberDecodeToInventoryNumber_PictureIsPng()
+        {
+            var tool = new Tool { Name = "Дрель", Model = "GSB 13", InventoryNumber = "DR-001" };
+            var text = QrCodeService.GetToolQrText(tool);
+
+            Assert.Equal("DR-001", QrCodeService.DecodeToolData(text));
+            Assert.Equal("DR-001", QrCodeService.DecodeToolData(text + "\r\n"));
+            Assert.Equal("12345678", QrCodeService.DecodeToolData("12345678\r\n"));
+            Assert.Equal("", QrCodeService.DecodeToolData(" \r\n"));
+
+            var png = QrCodeService.GenerateQrPng(text);
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png[..4]);
+        }
+
+        [Fact]
+        public async Task Scanner_CodeFromStandInArrivesOnce_MissingPortThrows()
+        {
+            var scanner = ScannerService.Instance;
+            await Assert.ThrowsAsync<InvalidOperationException>(
+                () => scanner.ConnectAsync("/nonexistent/ttyScanner", 9600));
+
+            var basePath = Path.Combine(TestEnvironment.AppDataRoot, "scan");
+            var pair = StartStub(Path.Combine(StubsDir(), "scanner", "scanner.sh"), "pair", basePath);
+            var codes = new List<string>();
+            var received = new SemaphoreSlim(0);
+            EventHandler<string> handler = (_, code) => { lock (codes) codes.Add(code); received.Release(); };
+            try
+            {
+                for (int i = 0; i < 100 && !File.Exists(basePath + "-device"); i++) Thread.Sleep(50);
+                scanner.DataReceived += handler;
+                await scanner.ConnectAsync(basePath + "-app", 9600);
+
+                var scan = StartStub(Path.Combine(StubsDir(), "scanner", "scanner.sh"), "scan", basePath, "INV:DR-001");
+                scan.WaitForExit(5000);
+
+                Assert.True(await received.WaitAsync(TimeSpan.FromSeconds(10)));
+                await Task.Delay(300);
+                Assert.Equal(new[] { "INV:DR-001" }, codes);
+            }
+            finally
+            {
+                scanner.DataReceived -= handler;
+                scanner.Disconnect();
+                Stop(pair);
+            }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public async Task Update_ReadsVersionAndDownloadsFromStandInServer()
+        {
+            int port = FreePort();
+            var server = StartStub(Path.Combine(StubsDir(), "update-server", "serve.sh"), port.ToString());
+            using var updates = new UpdateService($"http://127.0.0.1:{port}");
+            try
+            {
+                string? latest = null;
+                for (int i = 0; i < 50 && latest == null; i++)
+                {
+                    latest = await updates.GetLatestVersionAsync();
+                    if (latest == null) await Task.Delay(200);
+                }
+                Assert.Equal("1.1.0", latest);
+                Assert.False(updates.HasDownloadedUpdate());
+
+                var progress = new List<string>();
+                bool completed = false;
+                string? error = null;
+                updates.UpdateProgressChanged += (_, e) => progress.Add(e.Message);
+                updates.UpdateDownloadCompleted += (_, _) => completed = true;
+                updates.UpdateErrorOccurred += (_, m) => error = m;
+                await updates.DownloadUpdateInBackgroundAsync();
+
+                Assert.Null(error);
+                Assert.True(completed);
+                Assert.NotEmpty(progress);
+                Assert.True(updates.HasDownloadedUpdate());
+                updates.CleanupUpdateFiles();
+                Assert.True(updates.HasDownloadedUpdate());
+            }
+            finally
+            {
+                Stop(server);
+            }
+        }
+
+        [Fact]
+        public async Task Update_UnreachableServer_GivesNullAndErrorEvent()
+        {
+            using var updates = new UpdateService($"http://127.0.0.1:{FreePort()}");
+            Assert.Null(await updates.GetLatestVersionAsync());
+
+            string? error = null;
+            updates.UpdateErrorOccurred += (_, m) => error = m;
+            await updates.DownloadUpdateInBackgroundAsync();
+            Assert.NotNull(error);
+        }
+    }
+}
