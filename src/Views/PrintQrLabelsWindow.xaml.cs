@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using InstrumentAI.Models;
+
+namespace InstrumentAI.Views
+{
+    /// <summary>Лист QR-этикеток для переданных инструментов и его печать.</summary>
+    public partial class PrintQrLabelsWindow : Window
+    {
+        public PrintQrLabelsWindow(List<Tool> tools)
+        {
+            InitializeComponent();
+            LabelsSheet.ItemsSource = tools.Select(t => new QrLabel(t)).ToList();
+            CountText.Text = $"Этикеток: {tools.Count}";
+        }
+
+        private void Print_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                var pd = new PrintDialog();
+                if (pd.ShowDialog() != true) return;
+                pd.PrintVisual(LabelsSheet, "QR-этикетки");
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show($"Ошибка печати: {ex.Message}", "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+        }
+
+        private void CloseButton_Click(object sender, RoutedEventArgs e) => Close();
+    }
+}
