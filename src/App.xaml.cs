@@ -12,7 +12,7 @@ namespace InstrumentAI
         {
             DispatcherUnhandledException += OnDispatcherUnhandledException;
             AppDomain.CurrentDomain.UnhandledException += (_, args) =>
-                Logger.Error("Необработанное исключение", args.ExceptionObject as Exception);
+                Logger.Error("Необработанное исключение", (args.ExceptionObject as Exception)!);
             TaskScheduler.UnobservedTaskException += (_, args) =>
             {
                 Logger.Error("Необработанное исключение в задаче", args.Exception);

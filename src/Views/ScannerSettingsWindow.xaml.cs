@@ -1,0 +1,56 @@
+using System;
+using System.IO.Ports;
+using System.Windows;
+using InstrumentAI.Services;
+
+namespace InstrumentAI.Views
+{
+    /// <summary>Порт и скорость сканера (AppSettings) и проверка подключения через ScannerService.</summary>
+    public partial class ScannerSettingsWindow : Window
+    {
+        public ScannerSettingsWindow()
+        {
+            InitializeComponent();
+            PortBox.ItemsSource = SerialPort.GetPortNames();
+            PortBox.Text = AppSettings.ScannerPortName;
+            BaudBox.Text = AppSettings.ScannerBaudRate.ToString();
+        }
+
+        private bool ReadInput(out string port, out int baud)
+        {
+            port = PortBox.Text.Trim();
+            if (string.IsNullOrEmpty(port) || !int.TryParse(BaudBox.Text.Trim(), out baud) || baud <= 0)
+            {
+                baud = 0;
+                MessageBox.Show("Укажите порт и скорость (целое число бод)!", "Внимание",
+                    MessageBoxButton.OK, MessageBoxImage.Warning);
+                return false;
+            }
+            return true;
+        }
+
+        private async void TestConnection_Click(object sender, RoutedEventArgs e)
+        {
+            if (!ReadInput(out var port, out var baud)) return;
+            StatusText.Text = "Подключение...";
+            try
+            {
+                await ScannerService.Instance.ConnectAsync(port, baud);
+                StatusText.Text = $"✅ Порт {port} открыт, сканер готов";
+            }
+            catch (Exception ex)
+            {
+                StatusText.Text = $"❌ Ошибка: {ex.Message}";
+            }
+        }
+
+        private void Save_Click(object sender, RoutedEventArgs e)
+        {
+            if (!ReadInput(out var port, out var baud)) return;
+            AppSettings.ScannerPortName = port;
+            AppSettings.ScannerBaudRate = baud;
+            Logger.Info($"Настройки сканера сохранены: {port}, {baud} бод");
+            DialogResult = true;
+        }
+    }
+}
