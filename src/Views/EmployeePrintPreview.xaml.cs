@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
-using System.Windows.Controls;
 using InstrumentAI.Models;
 
 namespace InstrumentAI.Views
@@ -21,20 +20,7 @@ namespace InstrumentAI.Views
         public ObservableCollection<ToolIssue> Issues { get; }
         public string PrintDate { get; } = DateTime.Now.ToString("dd.MM.yyyy HH:mm");
 
-        private void Print_Click(object sender, RoutedEventArgs e)
-        {
-            try
-            {
-                var pd = new PrintDialog();
-                if (pd.ShowDialog() != true) return;
-                pd.PrintVisual(PrintArea, "Карточка сотрудника");
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show("Ошибка печати: " + ex.Message,
-                    "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
-            }
-        }
+        private void Print_Click(object sender, RoutedEventArgs e) => PrintHelper.Print(PrintArea, "Карточка сотрудника");
 
         private void CloseButton_Click(object sender, RoutedEventArgs e) => Close();
     }

@@ -100,6 +100,10 @@ namespace InstrumentAI.Views
                 }
 
                 panel.Children.Add(grid);
+                // A panel built in memory has no size until it is measured and arranged, and
+                // would print blank.
+                panel.Measure(new Size(pd.PrintableAreaWidth, pd.PrintableAreaHeight));
+                panel.Arrange(new Rect(panel.DesiredSize));
                 pd.PrintVisual(panel, "Сотрудники");
             }
             catch (Exception ex)

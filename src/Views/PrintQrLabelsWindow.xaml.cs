@@ -1,8 +1,6 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using System.Windows.Controls;
 using InstrumentAI.Models;
 
 namespace InstrumentAI.Views
@@ -17,19 +15,7 @@ namespace InstrumentAI.Views
             CountText.Text = $"Этикеток: {tools.Count}";
         }
 
-        private void Print_Click(object sender, RoutedEventArgs e)
-        {
-            try
-            {
-                var pd = new PrintDialog();
-                if (pd.ShowDialog() != true) return;
-                pd.PrintVisual(LabelsSheet, "QR-этикетки");
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show($"Ошибка печати: {ex.Message}", "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
-            }
-        }
+        private void Print_Click(object sender, RoutedEventArgs e) => PrintHelper.Print(LabelsSheet, "QR-этикетки");
 
         private void CloseButton_Click(object sender, RoutedEventArgs e) => Close();
     }
