@@ -120,7 +120,16 @@ namespace InstrumentAI.Tests
                 Assert.True(completed);
                 Assert.NotEmpty(progress);
                 Assert.True(updates.HasDownloadedUpdate());
+
+                // Cleanup keeps the newer installer but drops partial downloads and old installers.
+                var dir = Path.Combine(Path.GetTempPath(), "InstrumentAI", "updates");
+                var partial = Path.Combine(dir, "InstrumentAI_Setup_1.2.0.exe.part");
+                var old = Path.Combine(dir, "InstrumentAI_Setup_0.9.0.exe");
+                File.WriteAllText(partial, "x");
+                File.WriteAllText(old, "x");
                 updates.CleanupUpdateFiles();
+                Assert.False(File.Exists(partial));
+                Assert.False(File.Exists(old));
                 Assert.True(updates.HasDownloadedUpdate());
             }
             finally
