@@ -109,7 +109,7 @@ namespace InstrumentAI.Services
 
         /// <summary>
         /// Адрес сервера обновлений (например "http://updates.local:8000"). По умолчанию не задан:
-        /// тогда обновления не проверяются.
+        /// тогда обновления не проверяются. Задаётся в реестре (см. README).
         /// </summary>
         public static string? UpdateServerUrl
         {
@@ -122,15 +122,6 @@ namespace InstrumentAI.Services
                     return string.IsNullOrWhiteSpace(v) ? null : v;
                 }
                 catch { return null; }
-            }
-            set
-            {
-                try
-                {
-                    using var key = Registry.CurrentUser.CreateSubKey(RegPath);
-                    key?.SetValue("UpdateServerUrl", value ?? "", RegistryValueKind.String);
-                }
-                catch { }
             }
         }
     }
