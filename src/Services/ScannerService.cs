@@ -46,7 +46,8 @@ namespace InstrumentAI.Services
                         return;
 
                     ClosePort();
-                    var port = new SerialPort(name, baud);
+                    // Коды с кириллицей (QRCoder пишет их в UTF-8) приходят байтами UTF-8.
+                    var port = new SerialPort(name, baud) { Encoding = Encoding.UTF8 };
                     port.DataReceived += OnPortDataReceived;
                     try
                     {
@@ -66,9 +67,13 @@ namespace InstrumentAI.Services
             });
         }
 
+        /// <summary>Закрывает порт, когда на DataReceived не осталось подписчиков (экземпляр общий).</summary>
         public void Disconnect()
         {
-            lock (_lock) ClosePort();
+            lock (_lock)
+            {
+                if (DataReceived == null) ClosePort();
+            }
         }
 
         private void ClosePort()

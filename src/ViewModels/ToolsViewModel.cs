@@ -897,8 +897,8 @@ namespace InstrumentAI.ViewModels
 
         #region IDisposable
         /// <summary>
-        /// ScannerService is a shared instance, so disposing this view model disconnects the port
-        /// for every other user of it.
+        /// ScannerService is a shared instance: the port is closed only when no other page or card
+        /// is still subscribed to it.
         /// </summary>
         public void Dispose()
         {

@@ -1,11 +1,10 @@
-using System;
 using System.IO.Ports;
 using System.Windows;
 using InstrumentAI.Services;
 
 namespace InstrumentAI.Views
 {
-    /// <summary>Порт и скорость сканера (AppSettings) и проверка подключения через ScannerService.</summary>
+    /// <summary>Порт и скорость сканера (AppSettings); действуют со следующего открытия страницы инструментов или карточки.</summary>
     public partial class ScannerSettingsWindow : Window
     {
         public ScannerSettingsWindow()
@@ -27,21 +26,6 @@ namespace InstrumentAI.Views
                 return false;
             }
             return true;
-        }
-
-        private async void TestConnection_Click(object sender, RoutedEventArgs e)
-        {
-            if (!ReadInput(out var port, out var baud)) return;
-            StatusText.Text = "Подключение...";
-            try
-            {
-                await ScannerService.Instance.ConnectAsync(port, baud);
-                StatusText.Text = $"✅ Порт {port} открыт, сканер готов";
-            }
-            catch (Exception ex)
-            {
-                StatusText.Text = $"❌ Ошибка: {ex.Message}";
-            }
         }
 
         private void Save_Click(object sender, RoutedEventArgs e)

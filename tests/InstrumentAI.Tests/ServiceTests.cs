@@ -50,7 +50,7 @@ namespace InstrumentAI.Tests
         }
 
         [Fact]
-        public async Task Scanner_CodeFromStandInArrivesOnce_MissingPortThrows()
+        public async Task Scanner_CodesFromStandInArriveOnceAsUtf8_PortStaysOpenForRemainingListener_MissingPortThrows()
         {
             var scanner = ScannerService.Instance;
             await Assert.ThrowsAsync<InvalidOperationException>(
@@ -60,23 +60,35 @@ namespace InstrumentAI.Tests
             var pair = StartStub(Path.Combine(StubsDir(), "scanner", "scanner.sh"), "pair", basePath);
             var codes = new List<string>();
             var received = new SemaphoreSlim(0);
-            EventHandler<string> handler = (_, code) => { lock (codes) codes.Add(code); received.Release(); };
+            EventHandler<string> first = (_, code) => { lock (codes) codes.Add("1:" + code); received.Release(); };
+            EventHandler<string> second = (_, code) => { lock (codes) codes.Add("2:" + code); received.Release(); };
+            async Task Scan(string code, int expected)
+            {
+                StartStub(Path.Combine(StubsDir(), "scanner", "scanner.sh"), "scan", basePath, code).WaitForExit(5000);
+                for (int i = 0; i < expected; i++)
+                    Assert.True(await received.WaitAsync(TimeSpan.FromSeconds(10)));
+            }
             try
             {
                 for (int i = 0; i < 100 && !File.Exists(basePath + "-device"); i++) Thread.Sleep(50);
-                scanner.DataReceived += handler;
+                scanner.DataReceived += first;
                 await scanner.ConnectAsync(basePath + "-app", 9600);
+                await Scan("INV:DR-001", 1);
 
-                var scan = StartStub(Path.Combine(StubsDir(), "scanner", "scanner.sh"), "scan", basePath, "INV:DR-001");
-                scan.WaitForExit(5000);
+                // A second page subscribes and connects; the first one then leaves.
+                scanner.DataReceived += second;
+                await scanner.ConnectAsync(basePath + "-app", 9600);
+                scanner.DataReceived -= first;
+                scanner.Disconnect();
+                await Scan("INV:ИН-001", 1);
 
-                Assert.True(await received.WaitAsync(TimeSpan.FromSeconds(10)));
                 await Task.Delay(300);
-                Assert.Equal(new[] { "INV:DR-001" }, codes);
+                Assert.Equal(new[] { "1:INV:DR-001", "2:INV:ИН-001" }, codes);
             }
             finally
             {
-                scanner.DataReceived -= handler;
+                scanner.DataReceived -= first;
+                scanner.DataReceived -= second;
                 scanner.Disconnect();
                 Stop(pair);
             }
