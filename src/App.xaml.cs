@@ -31,6 +31,9 @@ namespace InstrumentAI
             MessageBox.Show($"Произошла ошибка: {e.Exception.Message}\n\nПодробности — в логе: {Logger.LogDirectory}",
                 "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
             e.Handled = true;
+            // Главное окно так и не загрузилось (например, не открылась база) — без окна программа не нужна.
+            if (MainWindow?.IsLoaded != true)
+                Shutdown(1);
         }
     }
 }

@@ -2,12 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using ClosedXML.Excel;
+using InstrumentAI.Data;
 using InstrumentAI.Models;
 using InstrumentAI.Services;
+using Microsoft.Win32;
 using Xunit;
 
 namespace InstrumentAI.Tests
@@ -160,6 +164,47 @@ namespace InstrumentAI.Tests
             updates.UpdateErrorOccurred += (_, m) => error = m;
             await updates.DownloadUpdateInBackgroundAsync();
             Assert.NotNull(error);
+        }
+    
+        [Fact]
+        public void Excel_TemplateRowsImportWithLookupsAndBlankNameCountedAsError_ExportReadsBack()
+        {
+            var db = new DatabaseService();
+            var tag = Guid.NewGuid().ToString("N")[..8];
+            db.AddPosition("Слесарь " + tag);
+            var excel = new ExcelService();
+            var file = Path.Combine(TestEnvironment.AppDataRoot, "employees.xlsx");
+
+            FileDialog.NextFileName = file;
+            excel.DownloadEmployeeTemplate();
+            using (var workbook = new XLWorkbook(file))
+            {
+                var sheet = workbook.Worksheet(1);
+                sheet.Cell(2, 1).Value = "Петров " + tag;
+                sheet.Cell(2, 2).Value = "Цех " + tag;
+                sheet.Cell(2, 3).Value = "СЛЕСАРЬ " + tag.ToUpperInvariant();
+                sheet.Cell(2, 4).Value = "8-900";
+                sheet.Cell(3, 2).Value = "Цех " + tag;
+                sheet.Cell(3, 3).Value = "Слесарь " + tag;
+                workbook.Save();
+            }
+            excel.ImportEmployeesFromExcel();
+
+            Assert.Contains("Импортировано: 1", System.Windows.MessageBox.LastText);
+            Assert.Contains("Ошибок: 1", System.Windows.MessageBox.LastText);
+            var employee = db.GetAllEmployees().Single(e => e.FullName == "Петров " + tag);
+            Assert.Equal("Цех " + tag, employee.WorkshopName);
+            Assert.Equal("Слесарь " + tag, employee.PositionName);
+            Assert.Equal("8-900", employee.Phone);
+            Assert.Single(db.GetAllPositions(), p => p.Name.Contains(tag));
+
+            var export = Path.Combine(TestEnvironment.AppDataRoot, "export.xlsx");
+            FileDialog.NextFileName = export;
+            excel.ExportEmployeesToExcel();
+            using var exported = new XLWorkbook(export);
+            var row = exported.Worksheet(1).RowsUsed().Single(r => r.Cell(2).GetString() == "Петров " + tag);
+            Assert.Equal(employee.Id, row.Cell(1).GetValue<int>());
+            Assert.Equal("Слесарь " + tag, row.Cell(4).GetString());
         }
     }
 }
