@@ -2298,8 +2298,13 @@ namespace InstrumentAI.Data
         public string GenerateUniqueInventoryNumber(string? partialNumber = null)
         {
             string newNumber;
+            int attempts = 0;
             do
             {
+                // A failed uniqueness check reads as a duplicate, so a broken database would
+                // otherwise keep this loop going forever.
+                if (++attempts > 100)
+                    throw new System.InvalidOperationException("Не удалось подобрать свободный инвентарный номер");
                 // Случайный восьмизначный номер
                 int number = System.Random.Shared.Next(10000000, 99999999);
                 newNumber = number.ToString();

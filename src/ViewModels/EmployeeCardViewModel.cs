@@ -347,15 +347,6 @@ namespace InstrumentAI.ViewModels
                     _storekeeperName
                 );
 
-                // The activity entry is written only after IssueTool returns, so a failed issue
-                // logs nothing; a failure here still leaves the tool issued while the error text
-                // is shown.
-                _dbService.AddRecentActivity(
-                    "Выдача",
-                    $"{employeeName} взял {toolName}",
-                    "Выдача"
-                );
-
                 // Lists are reloaded from the database rather than edited in place, so they
                 // reflect whatever IssueTool stored. History is not reloaded here because a new
                 // loan is still open.
@@ -369,6 +360,15 @@ namespace InstrumentAI.ViewModels
                 IssueNotes = string.Empty;
                 PlannedReturnDate = string.Empty;
                 ClearScannedData();
+
+                // The activity entry is written last, after the lists and inputs are refreshed,
+                // so a failure here cannot leave the issued tool selectable for a second issue;
+                // the tool stays issued while the error text is shown.
+                _dbService.AddRecentActivity(
+                    "Выдача",
+                    $"{employeeName} взял {toolName}",
+                    "Выдача"
+                );
             }
             catch (Exception ex)
             {

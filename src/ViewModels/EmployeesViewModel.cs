@@ -55,8 +55,8 @@ namespace InstrumentAI.ViewModels
             UpdatePositionCommand = new RelayCommand(UpdatePosition, CanUpdatePosition);
             DeletePositionCommand = new RelayCommand(DeletePosition, CanDeletePosition);
 
-            LoadData();
-            LoadDictionaries();
+            _ = LoadData();
+            _ = LoadDictionaries();
         }
 
         public bool IsLoading
@@ -174,7 +174,7 @@ namespace InstrumentAI.ViewModels
         public ICommand UpdatePositionCommand { get; }
         public ICommand DeletePositionCommand { get; }
 
-        private async void LoadData()
+        private async Task LoadData()
         {
             try
             {
@@ -193,8 +193,9 @@ namespace InstrumentAI.ViewModels
                     _allEmployees.Add(emp);
                     Employees.Add(emp);
                 }
-                // The count and message describe the filtered Employees list, which right after
-                // loading equals the full active list.
+                // An active search is applied again to the reloaded list.
+                if (!string.IsNullOrWhiteSpace(_searchText)) FilterEmployees();
+                // The count and message describe the filtered Employees list.
                 UpdateStatusBar(Employees.Count, "сотрудников", $"Загружено {Employees.Count} сотрудников");
             }
             catch (Exception ex)
@@ -209,7 +210,7 @@ namespace InstrumentAI.ViewModels
             }
         }
 
-        private async void LoadDictionaries()
+        private async Task LoadDictionaries()
         {
             try
             {
@@ -304,10 +305,9 @@ namespace InstrumentAI.ViewModels
                     _dbService.AddRecentActivity("Добавление", "Сотрудник: " + employeeToAdd.FullName, "Сотрудники");
                 });
 
-                // LoadData returns at its first await. So the reload finishes after this method's
-                // own status message, and Employees.Count here is whatever the list holds at that
-                // moment. LoadData then writes its own status message when it completes.
-                LoadData();
+                // The reload finishes before this method's own status message, which then replaces
+                // the one LoadData writes.
+                await LoadData();
                 ClearFields();
                 UpdateStatusBar(Employees.Count, "сотрудников", $"✓ Добавлен сотрудник: {employeeToAdd.FullName}");
             }
@@ -324,6 +324,12 @@ namespace InstrumentAI.ViewModels
         private async void UpdateEmployee()
         {
             if (_selectedEmployee == null) return;
+
+            if (string.IsNullOrWhiteSpace(CurrentEmployee.FullName) || CurrentEmployee.WorkshopId == 0 || CurrentEmployee.PositionId == 0)
+            {
+                ShowWarning("Поля с * должны быть заполнены!", "Внимание");
+                return;
+            }
 
             try
             {
@@ -349,7 +355,7 @@ namespace InstrumentAI.ViewModels
                     _dbService.AddRecentActivity("Обновление", "Сотрудник: " + displayName, "Сотрудники");
                 });
 
-                LoadData();
+                await LoadData();
                 ClearFields();
                 UpdateStatusBar(Employees.Count, "сотрудников", $"✓ Обновлены данные сотрудника: {displayName}");
             }
@@ -409,7 +415,7 @@ namespace InstrumentAI.ViewModels
                     _dbService.AddRecentActivity("Увольнение", "Сотрудник: " + employeeName, "Сотрудники");
                 });
 
-                LoadData();
+                await LoadData();
                 ClearFields();
                 UpdateStatusBar(Employees.Count, "сотрудников", $"✓ Сотрудник уволен: {employeeName}");
                 ShowInfo("Сотрудник уволен и перемещён в архив!", "Успех");
@@ -459,7 +465,7 @@ namespace InstrumentAI.ViewModels
 
                 await Task.Run(() => _dbService.AddWorkshop(workshopName));
 
-                LoadDictionaries();
+                await LoadDictionaries();
                 NewWorkshop = string.Empty;
                 // Setting the selection to null does not touch NewWorkshop, because the setter
                 // only copies a name when the new value is not null. That is why the text is
@@ -492,10 +498,10 @@ namespace InstrumentAI.ViewModels
 
                 await Task.Run(() => _dbService.UpdateWorkshop(workshopId, workshopName));
 
-                LoadDictionaries();
+                await LoadDictionaries();
                 // Employees also carry the workshop name for display, so the employee list is
                 // reloaded to show the new name.
-                LoadData(); // Перезагружаем сотрудников для обновления отображения
+                await LoadData(); // Перезагружаем сотрудников для обновления отображения
                 NewWorkshop = string.Empty;
                 SelectedWorkshopForEdit = null;
                 UpdateStatusBar(Workshops.Count, "цехов", $"✓ Цех обновлён на: {workshopName}");
@@ -555,7 +561,7 @@ namespace InstrumentAI.ViewModels
                 IsLoading = true;
                 await Task.Run(() => _dbService.DeleteWorkshop(workshopId));
 
-                LoadDictionaries();
+                await LoadDictionaries();
                 NewWorkshop = string.Empty;
                 SelectedWorkshopForEdit = null;
                 UpdateStatusBar(Workshops.Count, "цехов", $"✓ Цех удалён: {workshopName}");
@@ -592,7 +598,7 @@ namespace InstrumentAI.ViewModels
 
                 await Task.Run(() => _dbService.AddPosition(positionName));
 
-                LoadDictionaries();
+                await LoadDictionaries();
                 NewPosition = string.Empty;
                 // Setting the selection to null does not touch NewPosition, so the text is cleared
                 // on the line above.
@@ -624,10 +630,10 @@ namespace InstrumentAI.ViewModels
 
                 await Task.Run(() => _dbService.UpdatePosition(positionId, positionName));
 
-                LoadDictionaries();
+                await LoadDictionaries();
                 // Employees also carry the position name for display, so the employee list is
                 // reloaded to show the new name.
-                LoadData(); // Перезагружаем сотрудников для обновления отображения
+                await LoadData(); // Перезагружаем сотрудников для обновления отображения
                 NewPosition = string.Empty;
                 SelectedPositionForEdit = null;
                 UpdateStatusBar(Positions.Count, "должностей", $"✓ Должность обновлена на: {positionName}");
@@ -686,7 +692,7 @@ namespace InstrumentAI.ViewModels
                 IsLoading = true;
                 await Task.Run(() => _dbService.DeletePosition(positionId));
 
-                LoadDictionaries();
+                await LoadDictionaries();
                 NewPosition = string.Empty;
                 SelectedPositionForEdit = null;
                 UpdateStatusBar(Positions.Count, "должностей", $"✓ Должность удалена: {positionName}");

@@ -326,7 +326,7 @@ namespace InstrumentAI.ViewModels
                 return;
             }
 
-            if (!_dbService.IsEquipmentInventoryNumberUnique(CurrentEquipment.InventoryNumber))
+            if (!_dbService.IsEquipmentInventoryNumberUnique(CurrentEquipment.InventoryNumber.Trim()))
             {
                 ShowWarning("Оборудование с таким инвентарным номером уже существует!", "Внимание");
                 return;
@@ -384,8 +384,16 @@ namespace InstrumentAI.ViewModels
         {
             if (_selectedEquipment == null) return;
 
+            if (string.IsNullOrWhiteSpace(CurrentEquipment.Name) ||
+                string.IsNullOrWhiteSpace(CurrentEquipment.Model) ||
+                string.IsNullOrWhiteSpace(CurrentEquipment.InventoryNumber))
+            {
+                ShowWarning("Заполните название, модель и инвентарный номер!", "Внимание");
+                return;
+            }
+
             // The record's own Id is passed so the record is not counted as a duplicate of itself.
-            if (!_dbService.IsEquipmentInventoryNumberUnique(CurrentEquipment.InventoryNumber, CurrentEquipment.Id))
+            if (!_dbService.IsEquipmentInventoryNumberUnique(CurrentEquipment.InventoryNumber.Trim(), CurrentEquipment.Id))
             {
                 ShowWarning("Оборудование с таким инвентарным номером уже существует!", "Внимание");
                 return;

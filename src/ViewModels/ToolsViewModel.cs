@@ -434,12 +434,12 @@ namespace InstrumentAI.ViewModels
         private void ResetFilters()
         {
             // The fields are set directly so each filter change does not trigger its own
-            // ApplyFilters pass. The SearchText assignment below then refilters once, but only if
-            // the search text was not already empty.
+            // ApplyFilters pass. The list is then refiltered once.
             _selectedFilterName   = "Все"; OnPropertyChanged(nameof(SelectedFilterName));
             _selectedFilterModel  = "Все"; OnPropertyChanged(nameof(SelectedFilterModel));
             _selectedFilterStatus = "Все"; OnPropertyChanged(nameof(SelectedFilterStatus));
-            SearchText = string.Empty;
+            _searchText = string.Empty; OnPropertyChanged(nameof(SearchText));
+            ApplyFilters();
         }
 
         private void ClearSearch()
@@ -451,15 +451,15 @@ namespace InstrumentAI.ViewModels
         #region Команды инструментов
         private void AddTool()
         {
-            // An id of 0 means no name or model has been chosen. The uniqueness check below uses
-            // the untrimmed number, while the stored number is trimmed.
+            // An id of 0 means no name or model has been chosen. The number is checked for
+            // uniqueness as it is stored, trimmed.
             if (CurrentTool.NameId == 0 || CurrentTool.ModelId == 0 || string.IsNullOrWhiteSpace(CurrentTool.InventoryNumber))
             {
                 ShowWarning("Выберите название, модель и укажите № учёта!", "Внимание");
                 return;
             }
 
-            if (!_dbService.IsInventoryNumberUnique(CurrentTool.InventoryNumber))
+            if (!_dbService.IsInventoryNumberUnique(CurrentTool.InventoryNumber.Trim()))
             {
                 ShowWarning("Инструмент с таким инвентарным номером уже существует!", "Внимание");
                 return;
@@ -499,9 +499,15 @@ namespace InstrumentAI.ViewModels
         {
             if (_selectedTool == null) return;
 
+            if (CurrentTool.NameId == 0 || CurrentTool.ModelId == 0 || string.IsNullOrWhiteSpace(CurrentTool.InventoryNumber))
+            {
+                ShowWarning("Выберите название, модель и укажите № учёта!", "Внимание");
+                return;
+            }
+
             // The current tool's id is passed so the tool's own number is not counted as a
             // duplicate.
-            if (!_dbService.IsInventoryNumberUnique(CurrentTool.InventoryNumber, _currentTool.Id))
+            if (!_dbService.IsInventoryNumberUnique(CurrentTool.InventoryNumber.Trim(), _currentTool.Id))
             {
                 ShowWarning("Инструмент с таким инвентарным номером уже существует!", "Внимание");
                 return;
@@ -663,6 +669,8 @@ namespace InstrumentAI.ViewModels
                 string newName = NewToolName.Trim();
                 _dbService.UpdateToolName(id, newName);
                 LoadDictionaries();
+                // Tools carry the name and model for display, so the list is reloaded too.
+                LoadData();
                 NewToolName              = string.Empty;
                 SelectedToolNameForEdit  = null;
                 UpdateStatusBar(ToolNames.Count, "названий", $"✓ «{oldName}» → «{newName}»");
@@ -752,6 +760,8 @@ namespace InstrumentAI.ViewModels
                 string newModel = NewToolModel.Trim();
                 _dbService.UpdateToolModel(id, newModel);
                 LoadDictionaries();
+                // Tools carry the name and model for display, so the list is reloaded too.
+                LoadData();
                 NewToolModel             = string.Empty;
                 SelectedToolModelForEdit = null;
                 UpdateStatusBar(ToolModels.Count, "моделей", $"✓ «{oldModel}» → «{newModel}»");

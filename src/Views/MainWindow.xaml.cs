@@ -98,11 +98,11 @@ namespace InstrumentAI.Views
                 {
                     // The names are crossed here: `current` holds the server version and `newest`
                     // holds the installed one. The test below therefore flags an update only when
-                    // the server version is strictly greater.
+                    // the server version is strictly greater and no installer is downloaded yet.
                     var current = NormalizeVersion(latestVersion);
                     var newest = NormalizeVersion(currentVersion);
 
-                    if (current > newest)
+                    if (current > newest && !_updateService.HasDownloadedUpdate())
                     {
                         await Dispatcher.InvokeAsync(() =>
                         {
